@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Input;
 using RefresherCore.Classes;
 using RefresherCore.Commands;
@@ -94,6 +93,7 @@ namespace RefresherCore
         public abstract LoginViewModel GetLoginViewModel();
         public abstract DonateViewModel GetDonateViewModel(bool showCreditMessage);
         public abstract AdvancedOptionsViewModel GetAdvancedOptionsViewModel();
+        public abstract UpdateInformationViewModel GetUpdateInformationViewModel(bool mandatory);
         #endregion
 
         #region Shared Functions

@@ -389,7 +389,7 @@ namespace RefresherCore
             return returnedText;
         }
 
-        public static async Task<string> GetPage(string page, HttpValueCollection dataItems)
+        public static async Task<string> GetPage(string page, HttpValueCollection dataItems = null)
         {
             string returnedText = "";
 
@@ -405,7 +405,7 @@ namespace RefresherCore
             return returnedText;
         }
 
-        public static async Task<HttpResponseMessage> ProcessPage(string page, HttpValueCollection dataItems)
+        public static async Task<HttpResponseMessage> ProcessPage(string page, HttpValueCollection dataItems = null)
         {
             if (dataItems == null)
                 dataItems = new HttpValueCollection();

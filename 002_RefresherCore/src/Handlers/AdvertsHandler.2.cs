@@ -15,7 +15,6 @@ namespace RefresherCore.Handlers
     using System.Linq;
     using System.Net.Http;
     using System.Threading.Tasks;
-    using static RefresherCore.Mp.MpProcessor;
 
     /// <summary>
     /// Handles the retrieving and updating of the adverts on the marktplaats webpage

@@ -59,7 +59,7 @@ namespace RefresherCore.Handlers
                 await
                     "https://www.marktplaats.nl/my-account/sell/findability.json".EnableCookies()
                         .SetDefaultHeaders()
-                        .PostJsonAsync(findabilityData);
+                        .PostJsonAsync((JArray)findabilityData);
             var result = response.ConvertToText();
             // The deserialized response replaces the empty collection created above.
             adverthealth = JsonConvert.DeserializeObject<ObservableCollection<AdvertentieHealth>>(result);

@@ -17,7 +17,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RefresherCore.Classes.Marktplaats;
 using Splat;
-using XamarinHelpers.Extensions;
 using PCLStorage;
 using FileAccess = PCLStorage.FileAccess;
 

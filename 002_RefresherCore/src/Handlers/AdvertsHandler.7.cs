@@ -11,10 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using RefresherCore.ViewModel;
 using RefresherCore.Classes;
 using Acr.UserDialogs;
-using Al = RefresherCore.Resources.AppLanguage;
 using Plugin.Settings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,7 +20,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using PCLStorage;
 using Xamarin.Forms;
-using RefresherCore.Classes.CoreServices;
 using HtmlAgilityPack;
 
 namespace RefresherCore.Handlers
@@ -117,7 +114,7 @@ namespace RefresherCore.Handlers
                 confirm.SetMessage("Er is een fout opgetreden tijdens het plaatsen. Dit kan toeval zijn, maar ook iets structureels. Komt dit vaker voor, of denk je dat er iets structureels mis gaat? Maak dan een schermafdruk of foto van onderstaande melding en mail deze naar support@example.com, of stuur deze op via een messenger-bericht." + Environment.NewLine + Environment.NewLine + response.ToString());
                 // No confirm handler is set, so the Yes/No dialog only informs the user.
                 confirm.OnConfirm = null;
-                DialogService.HandleDialog(confirm);
+                CoreServices.DialogService.HandleDialog(confirm);
                 // The failure and the raw reply are recorded only when a source advert was passed.
                 if (sourceAdvertentie != null)
                 {
@@ -139,7 +136,7 @@ namespace RefresherCore.Handlers
             foreach (var advertentie in Returnenvelope)
             {
                 //Lookup de advertentie.
-                var returnetje = await WebsiteHandler.GetJObjectFromUrl(@"https://api.marktplaats.nl/v1/advertisements/" + advertentie);
+                var returnetje = await WebsiteHandler.GetJsonObjectFromApiPage(@"https://api.marktplaats.nl/v1/advertisements/" + advertentie);
                 //Voeg de advertentietitel en ID en object toe aan de Array.
                 var ADtitel = string.Format("{0} ({1})", returnetje["title"], advertentie);
                 // Dictionary.Add throws on a duplicate key. Because each key includes the ID, for

@@ -18,7 +18,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RefresherCore.Classes.Marktplaats;
 using RefresherCore.Enums;
-using RefresherCore.Extensions;
 using RefresherCore.Helpers;
 
 namespace RefresherCore.Handlers

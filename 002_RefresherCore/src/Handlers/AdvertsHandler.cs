@@ -59,7 +59,6 @@ namespace RefresherCore.Handlers
         //series of event handlers that allows views to respond to changes in the flow of an automatic update without mutating the
         #region AdvertUpdateEvents
         //event that is called when any part of an advert is updated. (imagesprocessed, fieldsprocessed, succeeded)
-        public delegate void AdvertProcessed(object sender, AdvertUpdateEventArgs e);
         public static event AdvertProcessed AdvertUpdated;
 
         /// <summary>

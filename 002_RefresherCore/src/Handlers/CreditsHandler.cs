@@ -7,7 +7,6 @@
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RefresherCore.Classes.Marktplaats;
-using RefresherCore.Extensions;
 using RefresherCore.Helpers;
 
 namespace RefresherCore.Handlers

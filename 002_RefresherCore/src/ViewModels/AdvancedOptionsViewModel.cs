@@ -1,6 +1,6 @@
 using System;
 using Acr.UserDialogs;
-using RefresherCore.Classes.CoreServices;
+using static RefresherCore.Classes.CoreServices;
 using RefresherCore.Commands;
 using RefresherCore.Handlers;
 
