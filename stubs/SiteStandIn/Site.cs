@@ -87,6 +87,18 @@ namespace SiteStandIn
         /// </summary>
         public List<string> Requests { get; } = new List<string>();
 
+        /// <summary>
+        /// The form tokens of the sessions that logging in started.
+        /// </summary>
+        public List<string> SessionTokens
+        {
+            get
+            {
+                lock (_lock)
+                    return _sessions.Values.Select(x => x.Token).ToList();
+            }
+        }
+
         public override HttpMessageHandler CreateMessageHandler() => new SiteHandler(this);
 
         private long NextId() => Interlocked.Increment(ref _lastId);
