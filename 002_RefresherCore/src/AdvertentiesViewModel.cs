@@ -498,10 +498,10 @@ namespace RefresherCore
             {
                 AdvertsUpdatedResult updateResult = new AdvertsUpdatedResult(progressedAdverts.ToList());
 
-                // The advert that closed the run is added to FailedAdverts when it did not succeed
-                // and is not still waiting for its online status; a pending online check does not
-                // count as a failure.
-                if (advert.AdvertUpdateResult.UpdateResult != UpdateResult.Succeeded && !advert.AdvertUpdateResult.WaitingForAdvertOnlineStatus)
+                // The advert that closed the run is added to FailedAdverts when it did not succeed,
+                // is not still waiting for its online status and is not there already; a pending
+                // online check does not count as a failure.
+                if (advert.AdvertUpdateResult.UpdateResult != UpdateResult.Succeeded && !advert.AdvertUpdateResult.WaitingForAdvertOnlineStatus && !updateResult.FailedAdverts.Contains(advert))
                 {
                     updateResult.FailedAdverts.Add(advert);
                 }

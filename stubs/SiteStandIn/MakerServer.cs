@@ -2,12 +2,13 @@
  * Stand-in for the maker's credit server (refresher.example). Every request is a form with a tag:
  * login checks the pair and the program's version and answers the user's credits, credit date and
  * amount, donation and weekend right; advertupdated takes the amount from the credits (a negative
- * amount gives them back) and answers the user; processadvert records the advert it was sent. An
- * unknown pair is refused. Nothing here gives credits, a donation or the weekend right: the test
+ * amount gives them back) and answers the user; processadvert, which carries no password, records
+ * the advert it was sent for the account of its e-mail address. An unknown pair is refused. Nothing here gives credits, a donation or the weekend right: the test
  * does, on the Account.
  */
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
@@ -38,7 +39,9 @@ namespace SiteStandIn
             if (ServerOffline)
                 return Status(tag, 0, ErrorServerOffline, "De server van de Marktplaats Refresher is in onderhoud, probeer het later nogmaals.");
 
-            var account = FindAccount(form["email"], form["password"]);
+            Account account;
+            lock (_lock)
+                account = tag == "processadvert" ? Accounts.FirstOrDefault(x => x.Email == form["email"]) : FindAccount(form["email"], form["password"]);
             if (account == null)
                 return Status(tag, 0, 0, "Onbekend e-mailadres of onjuist wachtwoord.");
 

@@ -98,13 +98,14 @@ namespace RefresherCore.Handlers
                 CreditsHandler.ReloadCredits();
 
                 var result = new AdvertUpdateResult();
-                // The result is written to the advert's own AdvertUpdateResult, and the loop ends
-                // after the token is cancelled.
+                // The result is written to the advert's own AdvertUpdateResult, the advert is
+                // reported, and the loop ends after the token is cancelled.
                 if (CreditsHandler.OutOfCredits)
                 {
                     advert.AdvertUpdateResult.UpdateResult = UpdateResult.OutOfCredits;
                     advert.AdvertUpdateResult.Message = "Er zijn onvoldoende credits";
                     cancelToken.Cancel();
+                    AdvertUpdated?.Invoke(advert, cancelToken);
                     break;
                 }
                 try

@@ -149,10 +149,12 @@ namespace RefresherCore.Handlers
                 // Store Root Advert value on placeholder advert
                 LinkNewAdvertToOldAdvert(result, advert);
 
-                // This early return skips the AdvertUpdated event and the credit refund at the
-                // end.
+                // A refused post gives its credit back and ends here, keeping the site's message.
                 if (advert.AdvertUpdateResult.UpdateResult == UpdateResult.Failed)
                 {
+                    await CreditsHandler.AdvertsUpdated(-1);
+                    if (Settings.UseThreadingForAdverts)
+                        AdvertUpdated?.Invoke(advert, cancelToken);
                     return;
                 }
 
@@ -215,7 +217,9 @@ namespace RefresherCore.Handlers
                 }
             }
 
-            AdvertUpdated?.Invoke(advert, cancelToken);
+            // Sequential mode reports the advert once, in UpdateAdverts, after its result is processed.
+            if (Settings.UseThreadingForAdverts)
+                AdvertUpdated?.Invoke(advert, cancelToken);
         }
 
         private static async Task CopyAdvertAttributesAndValidate(Advertentie advert, IProgress<Tuple<Advertentie, Tuple<int, string>>> progress, int maxAdverts,

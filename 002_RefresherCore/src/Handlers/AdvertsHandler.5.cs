@@ -123,7 +123,7 @@ namespace RefresherCore.Handlers
             // Check whether our new post has the same information filled out. If not, we have an unknown issue!
             if (exceptionMessageList.Count > 0)
             {
-                string.Format("Het omhoogplaatsen van advertentie {0} is mislukt.\r\n\r\nMeldingen:\r\n{1}",
+                oldAdvert.AdvertUpdateResult.PostErrorMessage = string.Format("Het omhoogplaatsen van advertentie {0} is mislukt.\r\n\r\nMeldingen:\r\n{1}",
                     oldAdvert.Title, string.Join(Environment.NewLine, exceptionMessageList));
             }
 

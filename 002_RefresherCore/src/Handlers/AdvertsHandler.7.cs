@@ -130,7 +130,7 @@ namespace RefresherCore.Handlers
         /// </summary>
         public async static Task PostAdvertsArray()
         {
-            List<string> Returnenvelope = new List<string>();
+            List<string> Returnenvelope = WebsiteHandler.Instance.LoggedInUser.Adverts.Select(x => x.ItemId).ToList();
 
             var AssembleArray = new Dictionary<string, string>();
             foreach (var advertentie in Returnenvelope)

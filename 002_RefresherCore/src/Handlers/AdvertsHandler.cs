@@ -84,9 +84,9 @@ namespace RefresherCore.Handlers
         /// </summary>
         private static void ProcessUpdateResult(Advertentie advert, IProgress<Tuple<Advertentie, Tuple<int, string>>> progress, int maxAdverts)
         {
-            // Success depends only on whether an error message was recorded on the result. Either
-            // way the advert is reported at 100 percent of its block.
-            if (string.IsNullOrEmpty(advert.AdvertUpdateResult.Message))
+            // Success depends only on whether an error message or a post error message was recorded
+            // on the result. Either way the advert is reported at 100 percent of its block.
+            if (string.IsNullOrEmpty(advert.AdvertUpdateResult.Message) && string.IsNullOrEmpty(advert.AdvertUpdateResult.PostErrorMessage))
             {
                 advert.AdvertUpdateResult.UpdateResult = UpdateResult.Succeeded;
                 // The null-conditional report lets callers pass no progress sink.
