@@ -89,6 +89,8 @@ namespace RefresherCore
             if (UpdatingAdverts)
                 return false;
 
+            // Busy from now on; the run that RefreshAdverts starts clears it when it ends.
+            UpdatingAdverts = true;
             RefreshAdverts?.Invoke(this, new RefreshAdvertsEventArts(_advertTitles));
             return true;
         }

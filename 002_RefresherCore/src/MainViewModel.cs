@@ -332,13 +332,13 @@ namespace RefresherCore
             {
                 if (_donateCommand == null)
                 {
-                    // On every platform except Windows the link opens through Xamarin.Forms
-                    // Device.OpenUri; on Windows the host's OpenUrl handles it.
+                    // On every platform except PC the link opens through Xamarin.Forms
+                    // Device.OpenUri; on PC the host's OpenUrl handles it.
                     // PlaatsNieuweAdvertentieExecute uses the same split.
                     _donateCommand = GetCommand(param =>
                     {
                         var uri = new Uri("http://refresher.peltato.nl/index.php/doneren");
-                        if (CurrentMainViewModel.GetPlatform() != Platform.Windows)
+                        if (CurrentMainViewModel.GetPlatform() != Platform.PC)
                             Device.OpenUri(uri);
                         else
                             CurrentMainViewModel.OpenUrl(uri);
@@ -438,7 +438,7 @@ namespace RefresherCore
         {
             var uri = new Uri("https://www.marktplaats.nl/syi/plaatsAdvertentie.html");
 
-            if (CurrentMainViewModel.GetPlatform() != Platform.Windows)
+            if (CurrentMainViewModel.GetPlatform() != Platform.PC)
                 Device.OpenUri(uri);
             else
                 CurrentMainViewModel.OpenUrl(uri);

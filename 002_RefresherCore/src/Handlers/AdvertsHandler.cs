@@ -666,10 +666,10 @@ namespace RefresherCore.Handlers
                 var dirs = remoteDir.GetFoldersAsync().Result;
                 var advertsIds = WebsiteHandler.Instance.LoggedInUser.Adverts.Select(x => x.Folder);
 
-                // A folder is kept only if the last backslash-separated segment of its path equals
-                // some advert's Folder value. Every other subfolder of the user directory is
+                // A folder is kept only if the last segment of its path equals some advert's Folder
+                // value. Every other subfolder of the user directory is
                 // deleted, including folders that are not advert folders.
-                var toRemove = dirs.Where(x => !advertsIds.Contains(x.Path.Split('\\').ToList().Last()));
+                var toRemove = dirs.Where(x => !advertsIds.Contains(x.Path.Split(Path.DirectorySeparatorChar).ToList().Last()));
                 foreach (var dir in toRemove)
                 {
                     var dir2 = dir;
