@@ -6,6 +6,7 @@
  * with a preset value.
  */
 using System;
+using System.Threading;
 using Acr.UserDialogs;
 using RefresherCore.Commands;
 using RefresherCore.Handlers;
@@ -18,6 +19,11 @@ namespace RefresherCore
         public RelayCommand DonatePayPalCommand { get; private set; }
 
         private string _donateText;
+
+        /// <summary>
+        /// The synchronization context of the thread that made the screen, set by the host.
+        /// </summary>
+        protected SynchronizationContext SyncContext { get; set; }
 
         public DonateViewModel(bool showCreditMessage = false)
         {

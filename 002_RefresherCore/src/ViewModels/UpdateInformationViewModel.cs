@@ -32,7 +32,7 @@ namespace RefresherCore.ViewModels {
       }
     }
 
-    private void UpdateAnswer(bool accepted) {
+    protected void UpdateAnswer(bool accepted) {
       if (accepted)
       {
         MainViewModel.CurrentMainViewModel.OpenUrl(new Uri("http://refresher.example/"));

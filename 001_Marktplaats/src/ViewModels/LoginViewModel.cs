@@ -1,0 +1,9 @@
+/*
+ * The login screen of the core, on PC.
+ */
+namespace Marktplaats.ViewModels
+{
+    public class LoginViewModel : RefresherCore.LoginViewModel
+    {
+    }
+}
