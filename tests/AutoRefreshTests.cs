@@ -6,23 +6,12 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using RefresherCore.Helpers;
-using SiteStandIn;
 using Xunit;
 
 namespace RefresherCore.Tests
 {
     public class AutoRefreshTests : HostTest
     {
-        private async Task<TestAdvertentiesViewModel> LoadAndSelect(params Advert[] selected)
-        {
-            Host.LaadAdvertentiesExecute(null);
-            var screen = Assert.IsType<TestAdvertentiesViewModel>(Host.ActiveWorkspace);
-            await Until(() => !screen.Loading);
-            foreach (var advert in screen.Advertenties.Where(x => selected.Any(s => s.Id == x.ItemId)))
-                screen.SelectedDataItems.Add(advert);
-            return screen;
-        }
-
         [Fact]
         public async Task ByMinutesBumpsTheSelectedAdvertsOneRunAtATimeUntilStopped()
         {

@@ -12,24 +12,12 @@ using Newtonsoft.Json.Linq;
 using Plugin.Settings;
 using RefresherCore.Handlers;
 using RefresherCore.Helpers;
-using SiteStandIn;
 using Xunit;
 
 namespace RefresherCore.Tests
 {
     public class BumpTests : HostTest
     {
-        private async Task<TestAdvertentiesViewModel> LoadAndSelect(params Advert[] selected)
-        {
-            Host.LaadAdvertentiesExecute(null);
-            var screen = Assert.IsType<TestAdvertentiesViewModel>(Host.ActiveWorkspace);
-            await Until(() => !screen.Loading);
-            foreach (var advert in screen.Advertenties.Where(x => selected.Any(s => s.Id == x.ItemId)))
-                screen.SelectedDataItems.Add(advert);
-            screen.SelectedAdvertentie = (Advertentie)screen.SelectedDataItems.FirstOrDefault();
-            return screen;
-        }
-
         private static async Task Bumped(TestAdvertentiesViewModel screen, int runs = 1)
         {
             await Until(() => screen.ListsReloaded + screen.DonateWindows >= runs && !screen.Loading);

@@ -190,6 +190,17 @@ namespace RefresherCore.Tests
             }
         }
 
+        protected async Task<TestAdvertentiesViewModel> LoadAndSelect(params Advert[] selected)
+        {
+            Host.LaadAdvertentiesExecute(null);
+            var screen = Assert.IsType<TestAdvertentiesViewModel>(Host.ActiveWorkspace);
+            await Until(() => !screen.Loading);
+            foreach (var advert in screen.Advertenties.Where(x => selected.Any(s => s.Id == x.ItemId)))
+                screen.SelectedDataItems.Add(advert);
+            screen.SelectedAdvertentie = (Advertentie)screen.SelectedDataItems.FirstOrDefault();
+            return screen;
+        }
+
         protected Account AddUser(int credits = 0, int donated = 0, string postcode = "1234AB")
         {
             var account = Site.AddAccount("verkoper@example.com", "geheim", postcode);

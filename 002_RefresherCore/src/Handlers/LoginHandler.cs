@@ -54,7 +54,15 @@ namespace RefresherCore.Handlers
                 { "version", Constants.Version.ToString() }
             };
             string answer = await WebsiteHandler.Post(Constants.LoginUrl, values);
-            UserHolder server = answer == "" ? null : JsonConvert.DeserializeObject<UserHolder>(answer);
+            UserHolder server = null;
+            try
+            {
+                server = JsonConvert.DeserializeObject<UserHolder>(answer);
+            }
+            catch (JsonException)
+            {
+                // An answer that is no JSON, such as an error page, is no answer.
+            }
             if (server == null)
                 return "De server van de Marktplaats Refresher is niet bereikbaar, probeer het later nogmaals.";
 
