@@ -65,5 +65,24 @@ namespace RefresherCore.Tests
             Assert.NotEqual(fiets.Id, Assert.Single(Site.Adverts).Id);
             screen.AutoRefresh.Execute(null);
         }
+
+        [Fact]
+        public async Task LoggingOutStopsTheAutoRefresh()
+        {
+            var account = await LogIn(credits: 5);
+            var fiets = Site.AddAdvert(account, "Fiets", "Een fiets.", photos: 1);
+            var screen = await LoadAndSelect(fiets);
+            screen.AutoRefresh.Execute(null);
+            var timer = Host.Timers.Single();
+
+            GlobalCommands.Instance.Commands.Last(x => x.DisplayName == "Uitloggen").Command.Execute(null);
+            Assert.False(timer.Running);
+            timer.Fire();
+            await Task.Delay(500);
+
+            Assert.Equal(fiets, Assert.Single(Site.Adverts));
+            Assert.Equal(5, account.Credits);
+            Assert.False(WebsiteHandler.Instance.LoggedInUser.LoggedOn);
+        }
     }
 }

@@ -167,6 +167,7 @@ namespace RefresherCore
             // bump runs. The photo commands are removed on every platform, though only PC added
             // them.
             base.OnDispose();
+            CurrentAutoRefreshConfiguration.StopTimer();
 
             GlobalCommands.Instance.Commands.Remove(PlaatsOmhoogCommand);
             GlobalCommands.Instance.Commands.Remove(OpenAdvertentieCommand);

@@ -491,6 +491,11 @@ namespace RefresherCore
 
         #endregion
 
+        /// <summary>
+        /// The logged-in user, whose credits the main window shows.
+        /// </summary>
+        public User User => WebsiteHandler.Instance.LoggedInUser;
+
         public ObservableCollection<Advertentie> Advertenties
         {
             get

@@ -2,7 +2,8 @@
  * Stand-in for the maker's credit server (refresher.example). Every request is a form with a tag:
  * login checks the pair and the program's version and answers the user's credits, credit date and
  * amount, donation and weekend right; advertupdated takes the amount from the credits (a negative
- * amount gives them back) and answers the user; processadvert, which carries no password, records
+ * amount gives them back) and answers the user, or refuses with a message and leaves them when
+ * they are fewer than the amount; processadvert, which carries no password, records
  * the advert it was sent for the account of its e-mail address. An unknown pair is refused. Nothing here gives credits, a donation or the weekend right: the test
  * does, on the Account.
  */
@@ -53,8 +54,13 @@ namespace SiteStandIn
                         return Status(tag, 0, ErrorUpdateRequired, "Er is een verplichte update, installeer deze om verder te gaan.");
                     return UserAnswer(tag, account, version < LatestVersion ? ErrorUpdateAvailable : 0);
                 case "advertupdated":
+                    var amount = int.Parse(form["amount"]);
                     lock (_lock)
-                        account.Credits -= int.Parse(form["amount"]);
+                    {
+                        if (amount > account.Credits)
+                            return Status(tag, 0, 0, "Je credits zijn op.");
+                        account.Credits -= amount;
+                    }
                     return UserAnswer(tag, account, 0);
                 case "processadvert":
                     lock (_lock)

@@ -94,7 +94,7 @@ namespace SiteStandIn
                 ["biddingEnabled"] = advert.BiddingEnabled,
                 ["categoryId"] = advert.Data["categoryId"],
                 ["categoryName"] = advert.CategoryName,
-                ["status"] = "ACTIVE",
+                ["status"] = advert.Data["status"],
                 ["dealerPackage"] = "NONE"
             };
         }
@@ -171,7 +171,8 @@ namespace SiteStandIn
             }
             Require(!string.IsNullOrEmpty((string)body["title"]), "title", "Vul een titel in.");
             Require(!string.IsNullOrEmpty((string)body["description"]), "description", "Vul een omschrijving in.");
-            Require(((long?)body["categoryId"] ?? 0) > 0, "categoryId", "Kies een categorie.");
+            var categoryId = (long?)body["categoryId"] ?? 0;
+            Require(_categories.ContainsKey(categoryId), "categoryId", "Kies een categorie.");
             Require(body.SelectToken("priceModel.modelType") != null, "priceModel", "Kies een prijstype.");
             Require(!string.IsNullOrEmpty((string)body.SelectToken("location.postcode")), "location.postcode", "Vul een geldige postcode in.");
             Account owner;
@@ -185,7 +186,7 @@ namespace SiteStandIn
             data.Remove("_links");
             data.Remove("_embedded");
             data.Remove("itemId");
-            var advert = new Advert { Id = "m" + NextId(), Owner = owner, CategoryName = "Fietsen", Data = data };
+            var advert = new Advert { Id = "m" + NextId(), Owner = owner, CategoryName = _categories[categoryId], Data = data };
             lock (_lock)
                 Adverts.Add(advert);
             return Json(ApiAdvert(advert), HttpStatusCode.Created);

@@ -71,6 +71,7 @@ namespace SiteStandIn
         private long _lastId = 1000;
         private readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
         private readonly Dictionary<long, byte[]> _images = new Dictionary<long, byte[]>();
+        private readonly Dictionary<long, string> _categories = new Dictionary<long, string> { [445] = "Fietsen" };
 
         private class Session
         {
@@ -117,7 +118,7 @@ namespace SiteStandIn
             {
                 Id = "m" + NextId(),
                 Owner = owner,
-                CategoryName = "Fietsen",
+                CategoryName = _categories[445],
                 Data = new JObject
                 {
                     ["title"] = title,
