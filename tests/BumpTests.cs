@@ -107,6 +107,41 @@ namespace RefresherCore.Tests
         }
 
         [Fact]
+        public async Task CopyThatComesOnlineLateAndWhosePhotosAreRefusedOnceIsPostedAgainInItsPlace()
+        {
+            var account = await LogIn(credits: 2);
+            var fiets = Site.AddAdvert(account, "Fiets", "Een fiets.", photos: 1);
+            var screen = await LoadAndSelect(fiets);
+            Site.PagesBeforeOnline = 2;
+            Site.EditRefusals = 1;
+
+            screen.PlaatsOmhoog.Execute(null);
+            await Bumped(screen);
+
+            var copy = Assert.Single(Site.Adverts);
+            Assert.NotEqual(fiets.Id, copy.Id);
+            Assert.Single(copy.ImageIds);
+            Assert.Equal(1, account.Credits);
+            Assert.Empty(screen.Told);
+        }
+
+        [Fact]
+        public async Task ThreadedPostThatFailsGivesTheCreditBackAndEndsTheRun()
+        {
+            Settings.UseThreadingForAdverts = true;
+            var account = await LogIn(credits: 2);
+            var fiets = Site.AddAdvert(account, "Fiets", "Een fiets.", photos: 1);
+            var screen = await LoadAndSelect(fiets);
+            Site.Unreachable.Add("link.marktplaats.nl");
+
+            screen.PlaatsOmhoog.Execute(null);
+            await Bumped(screen);
+
+            Assert.Equal(2, account.Credits);
+            Assert.Equal(fiets.Id, Assert.Single(Site.Adverts).Id);
+        }
+
+        [Fact]
         public async Task DeletingAsksFirstAndReloadsTheList()
         {
             var account = await LogIn();
@@ -136,13 +171,16 @@ namespace RefresherCore.Tests
             var folder = screen.SelectedAdvertentie.Folder;
 
             Host.ConfirmAnswer = false;
+            screen.SelectedAdvertentie = null;
             screen.VerwijderAdvertentieFotos.Execute(null);
+            Assert.Equal("De foto's op je apparaat van advertentie 'Fiets' worden verwijderd. Wil je doorgaan?", Host.Messages.Last());
             Assert.True(Directory.Exists(folder));
 
             Host.ConfirmAnswer = true;
             screen.VerwijderAdvertentieFotos.Execute(null);
             Assert.False(Directory.Exists(folder));
 
+            screen.SelectedAdvertentie = screen.Advertenties.Single();
             screen.OpenAdvertentie.Execute(null);
             Assert.Equal(new Uri("http://link.marktplaats.nl/" + fiets.Number), Host.OpenedUrls.Single());
         }

@@ -1,8 +1,8 @@
 /*
  * The tests' host, standing in for the desktop app's classes, which are WPF and cannot load here:
  * a main view model that implements IMainView and hands out view models, an adverts view model that
- * writes, reads and moves files as the app's does, a dialog service and a timer that the test ticks
- * by hand. They record what they were asked to open or show and answer a question as the test says.
+ * writes, reads and moves files as the app's does, a dialog service, the dialogs of other platforms
+ * and a timer that the test ticks by hand. They record what they were asked to open or show and answer a question as the test says.
  * HostTest gives every test a new site stand-in, an empty settings and storage folder, a logged-out
  * user and a new host, and closes what the test opened.
  */
@@ -26,7 +26,7 @@ using Xunit;
 
 namespace RefresherCore.Tests
 {
-    public class TestHost : MainViewModel, IMainView
+    public class TestHost : MainViewModel, IMainView, IUserDialogs
     {
         public readonly List<Uri> OpenedUrls = new List<Uri>();
         public readonly List<string> Messages = new List<string>();
@@ -35,6 +35,7 @@ namespace RefresherCore.Tests
         public bool Exited;
         public bool Minimized;
         public WorkerViewModel ActiveWorkspace;
+        public Platform Platform = Platform.PC;
 
         protected override IDialogService GetDialogService() => new TestDialogService(this);
         public override RelayCommand GetCommand(Action<object> executingAction, Func<object, bool> canExecute) => new RelayCommand(executingAction, canExecute);
@@ -45,7 +46,7 @@ namespace RefresherCore.Tests
         public override AdvancedOptionsViewModel GetAdvancedOptionsViewModel() => new TestAdvancedOptionsViewModel();
         public override UpdateInformationViewModel GetUpdateInformationViewModel(bool mandatory) => new TestUpdateInformationViewModel(mandatory);
 
-        public Platform GetPlatform() => Platform.PC;
+        public Platform GetPlatform() => Platform;
         public void OpenUrl(Uri uri) => OpenedUrls.Add(uri);
         public void Exit() => Exited = true;
         public void ResetEffect() { }
@@ -85,6 +86,10 @@ namespace RefresherCore.Tests
             Messages.Add(message);
             onConfirm?.Invoke(ConfirmAnswer);
         }
+
+        public void Confirm(ConfirmConfig config) => Answer(config.Title, config.Message, config.OnConfirm);
+        public void ShowError(string message, int timeoutMillis) => Messages.Add(message);
+        public void Toast(ToastConfig config) => Messages.Add(config.Message);
     }
 
     public class TestDialogService : DialogService
@@ -149,6 +154,7 @@ namespace RefresherCore.Tests
     public class TestHelpViewModel : HelpViewModel { }
     public class TestDonateViewModel : DonateViewModel { public TestDonateViewModel(bool showCreditMessage) : base(showCreditMessage) { } }
     public class TestAdvancedOptionsViewModel : AdvancedOptionsViewModel { }
+    public class TestWarningDialogViewModel : WarningDialogViewModel { }
     public class TestUpdateInformationViewModel : UpdateInformationViewModel { public TestUpdateInformationViewModel(bool mandatory) : base(mandatory) { } }
 
     public abstract class HostTest : IDisposable
@@ -171,6 +177,7 @@ namespace RefresherCore.Tests
             user.Adverts.Clear();
             Host = new TestHost();
             MainViewModel.CurrentMainViewModel = Host;
+            UserDialogs.Instance = Host;
         }
 
         public void Dispose()

@@ -34,7 +34,7 @@ namespace RefresherCore.Tests
         }
 
         [Fact]
-        public void ConvertersWriteOnlyTheMembersTheSiteNames()
+        public void ConvertersWriteBackWhatTheyRead()
         {
             var advert = new Advertentie { ItemId = "m1", PriceType = PriceTypeEnum.PriceType.Fixed, Status = StatusEnum.Status.Active, DealerPackage = DealerPackageEnum.DealerPackage.None };
             var json = new[] { advert }.ToJson();
@@ -43,13 +43,12 @@ namespace RefresherCore.Tests
             Assert.Equal(advert.ItemId, Advertentie.FromJson(json)[0].ItemId);
 
             advert.PriceType = PriceTypeEnum.PriceType.Free;
-            Assert.Contains("PriceType", Assert.ThrowsAny<Exception>(() => new[] { advert }.ToJson()).Message);
-            advert.PriceType = null;
             advert.Status = StatusEnum.Status.Expiring;
-            Assert.Contains("Status", Assert.ThrowsAny<Exception>(() => new[] { advert }.ToJson()).Message);
-            advert.Status = null;
             advert.DealerPackage = DealerPackageEnum.DealerPackage.Basic;
-            Assert.Contains("DealerPackage", Assert.ThrowsAny<Exception>(() => new[] { advert }.ToJson()).Message);
+            var again = Advertentie.FromJson(new[] { advert }.ToJson())[0];
+            Assert.Equal(PriceTypeEnum.PriceType.Free, again.PriceType);
+            Assert.Equal(StatusEnum.Status.Expiring, again.Status);
+            Assert.Equal(DealerPackageEnum.DealerPackage.Basic, again.DealerPackage);
         }
 
         [Fact]
@@ -70,6 +69,9 @@ namespace RefresherCore.Tests
             SettingUtils.RemoveCredentials();
             Assert.Equal(string.Empty, Settings.UserName);
             Assert.Equal(string.Empty, Settings.Password);
+
+            Settings.UseLocalImages = true;
+            Assert.False(Settings.AcceptedUserAgreement);
         }
 
         [Fact]

@@ -120,6 +120,16 @@ namespace RefresherCore.Tests
         }
 
         [Fact]
+        public void WarningAcceptedOffPcLeavesTheAppOpen()
+        {
+            Host.Platform = Platform.Android;
+            new TestWarningDialogViewModel();
+
+            Assert.False(Host.ShowWarning);
+            Assert.False(Host.Exited);
+        }
+
+        [Fact]
         public async Task ClientWithRedirectsDisabledDoesNotFollowThem()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -521,15 +521,17 @@ namespace RefresherCore
             // reaches NotifyUser only when it carries an error text.
             if (result.FailedAdverts.Any(x => x.AdvertUpdateResult.UpdateResult == UpdateResult.OutOfCredits))
             {
-                ShowOutOfCreditsDonateWindow();
-
-                if (!CreditsHandler.WeekendAllowed)
-                    WeekendNotAllowed();
-                // On PC the hooks have already been called directly and the method returns here,
-                // so AdvertsUpdated is not reached on this path. Other platforms call the hooks
-                // again on the main thread and then continue to AdvertsUpdated.
+                // On PC the hooks are called directly and the method returns here, so
+                // AdvertsUpdated is not reached on this path. Other platforms call the hooks once,
+                // on the main thread, and then continue to AdvertsUpdated.
                 if (MainViewModel.CurrentMainViewModel.GetPlatform() == Platform.PC)
+                {
+                    ShowOutOfCreditsDonateWindow();
+
+                    if (!CreditsHandler.WeekendAllowed)
+                        WeekendNotAllowed();
                     return;
+                }
              
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -604,10 +606,9 @@ namespace RefresherCore
             // callback.
             toDeletePhotos = SelectedDataItems.Cast<Advertentie>().ToList();
 
-            // The single-item text uses SelectedAdvertentie's title, while the count comes from
-            // the captured selection.
+            // Both the single-item title and the count come from the captured selection.
             conf.Message = toDeletePhotos.Count == 1
-                ? $"De foto's op je apparaat van advertentie '{SelectedAdvertentie.Title}' worden verwijderd. Wil je doorgaan?"
+                ? $"De foto's op je apparaat van advertentie '{toDeletePhotos.First().Title}' worden verwijderd. Wil je doorgaan?"
                 : $"Weet je zeker dat je de foto's van je apparaat van de {toDeletePhotos.Count} geselecteerde advertenties wilt verwijderen?";
 
             conf.SetAction(doDeleteAdverts =>

@@ -143,8 +143,7 @@ namespace RefresherCore
         }
 
         /// <summary>
-        /// Only stores the client in _webClient; the WebClient getter below builds its client
-        /// without reading this field.
+        /// Stores the client in _webClient, which the WebClient getter below hands out from then on.
         /// </summary>
         public void ChangeWebClient(IFlurlClient client)
         {
@@ -155,7 +154,7 @@ namespace RefresherCore
         {
             get
             {
-                return "http://www.google.nl".EnableCookies().Client;
+                return _webClient ?? "http://www.google.nl".EnableCookies().Client;
             }
         }
 
@@ -377,9 +376,9 @@ namespace RefresherCore
                 }
                 else if (content == PostType.JSON)
                 {
-                    // The JSON branch still sends a form-urlencoded body, and requires at least
-                    // 302 (Found), so a plain 200 reply makes Invoke throw.
-                    var message = await WebsiteHandler.Invoke(HttpMethod.Post, page, webClient, new FormUrlEncodedContent(dataItems), HttpStatusCode.Found, "application/json; charset=UTF-8");
+                    // The JSON branch still sends a form-urlencoded body, and like the form branch
+                    // takes a 200 reply, also after a followed redirect, or a 302 (Found).
+                    var message = await WebsiteHandler.Invoke(HttpMethod.Post, page, webClient, new FormUrlEncodedContent(dataItems), HttpStatusCode.OK, "application/json; charset=UTF-8");
                     returnedText = message.ConvertToText();
                 }
 

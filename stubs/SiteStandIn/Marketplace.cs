@@ -4,7 +4,8 @@
  * findability, removal (only with the session's token), the photo upload, the edit form that sets
  * an advert's photos, and an advert's page. api.marktplaats.nl: an advertisement, its images, a new
  * one (refused, with the error details, when it lacks what an advert needs) and a JSON patch.
- * link.marktplaats.nl answers an advert's short link; the image host serves the photos.
+ * link.marktplaats.nl answers an advert's short link; the image host serves the photos. A new
+ * advert's pages may answer 404 for a while, and the edit form may be refused, as the test sets.
  */
 using System;
 using System.Linq;
@@ -31,7 +32,7 @@ namespace SiteStandIn
             if (path == "/account/" && !get)
                 return Login(Form(await Text(request)));
             if (path.StartsWith("/plaats/") && path.EndsWith("/view") && get)
-                return FindAdvert(path.Split('/')[2]) == null ? NotFound() : Html("<html><body>Advertentie</body></html>");
+                return Page(path.Split('/')[2]);
             if (session == null)
                 return path.EndsWith(".json") ? Json(new JObject { ["error"] = "Niet ingelogd" }, HttpStatusCode.Unauthorized) : Redirect("https://www.marktplaats.nl/account/");
 
@@ -137,6 +138,11 @@ namespace SiteStandIn
 
             lock (_lock)
             {
+                if (EditRefusals > 0)
+                {
+                    EditRefusals--;
+                    return Html("<html><body>Er ging iets mis</body></html>", HttpStatusCode.InternalServerError);
+                }
                 advert.ImageIds.Clear();
                 advert.ImageIds.AddRange((form.GetValues("images.ids") ?? new string[0]).Select(long.Parse).Where(_images.ContainsKey));
             }
@@ -186,7 +192,7 @@ namespace SiteStandIn
             data.Remove("_links");
             data.Remove("_embedded");
             data.Remove("itemId");
-            var advert = new Advert { Id = "m" + NextId(), Owner = owner, CategoryName = _categories[categoryId], Data = data };
+            var advert = new Advert { Id = "m" + NextId(), Owner = owner, CategoryName = _categories[categoryId], Data = data, PagesBeforeOnline = PagesBeforeOnline };
             lock (_lock)
                 Adverts.Add(advert);
             return Json(ApiAdvert(advert), HttpStatusCode.Created);

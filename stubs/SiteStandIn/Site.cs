@@ -52,6 +52,11 @@ namespace SiteStandIn
         public string Title => (string)Data["title"];
         public string Description => (string)Data["description"];
         public string Number => Id.Substring(1);
+
+        /// <summary>
+        /// How many more times its short link or page answers 404, as while the site processes it.
+        /// </summary>
+        public int PagesBeforeOnline { get; set; }
     }
 
     /// <summary>
@@ -87,6 +92,21 @@ namespace SiteStandIn
         /// Every request, as its method and address, in the order they came.
         /// </summary>
         public List<string> Requests { get; } = new List<string>();
+
+        /// <summary>
+        /// How often a new advert's short link or page answers 404 before it is online.
+        /// </summary>
+        public int PagesBeforeOnline { get; set; }
+
+        /// <summary>
+        /// How many edit forms the site refuses, with a server error, before it takes them.
+        /// </summary>
+        public int EditRefusals { get; set; }
+
+        /// <summary>
+        /// Hosts that no connection reaches: a request to one fails as on a network error.
+        /// </summary>
+        public List<string> Unreachable { get; } = new List<string>();
 
         /// <summary>
         /// The form tokens of the sessions that logging in started.
@@ -186,6 +206,8 @@ namespace SiteStandIn
             var uri = request.RequestUri;
             lock (_lock)
                 Requests.Add(request.Method + " " + uri.AbsoluteUri);
+            if (Unreachable.Contains(uri.Host))
+                throw new HttpRequestException("Geen verbinding met " + uri.Host);
 
             switch (uri.Host)
             {
@@ -196,11 +218,30 @@ namespace SiteStandIn
                 case "api.marktplaats.nl":
                     return AnswerApi(request.Method, uri.AbsolutePath, await Text(request));
                 case "link.marktplaats.nl":
-                    return FindAdvert("m" + uri.AbsolutePath.Trim('/')) == null ? NotFound() : Html("<html><body>Advertentie</body></html>");
+                    return Page("m" + uri.AbsolutePath.Trim('/'));
                 case ImageHost:
                     return AnswerImage(uri.AbsolutePath);
             }
             return NotFound();
+        }
+
+        /// <summary>
+        /// An advert's page, once it is online.
+        /// </summary>
+        private HttpResponseMessage Page(string id)
+        {
+            var advert = FindAdvert(id);
+            lock (_lock)
+            {
+                if (advert == null)
+                    return NotFound();
+                if (advert.PagesBeforeOnline > 0)
+                {
+                    advert.PagesBeforeOnline--;
+                    return NotFound();
+                }
+            }
+            return Html("<html><body>Advertentie</body></html>");
         }
 
         private Session SessionOf(IDictionary<string, string> cookies)

@@ -2,8 +2,8 @@
  * Maps the site's upper-case JSON strings to the DealerPackage, PriceType and Status enums and
  * back, and bundles these converters into one shared serializer setting. Each converter claims its
  * enum and the nullable form, and reads a JSON null as null. An unrecognised string falls back to
- * a default member, so reading never fails on an unknown value. Writing covers fewer members than
- * reading, and it throws for any member that has no outgoing string.
+ * a default member, so reading never fails on an unknown value. Writing gives back the string of
+ * every member that reading yields, and throws only for Status.Unknown, which has none.
  */
 using System;
 using System.Globalization;
@@ -57,9 +57,13 @@ namespace RefresherCore.Converters
 				return;
 			}
 			var value = (DealerPackageEnum.DealerPackage)untypedValue;
-			// Only None can be written. Writing Basic throws.
+			// Both members are written back as the site names them.
 			if ( value == DealerPackageEnum.DealerPackage.None ) {
 				serializer.Serialize( writer, "NONE" );
+				return;
+			}
+			if ( value == DealerPackageEnum.DealerPackage.Basic ) {
+				serializer.Serialize( writer, "BASIC" );
 				return;
 			}
 			throw new Exception( "Cannot marshal type DealerPackage" );
@@ -107,8 +111,7 @@ namespace RefresherCore.Converters
 				return;
 			}
 			var value = (PriceTypeEnum.PriceType)untypedValue;
-			// Only these four members have outgoing strings. OnRequest, Exchange, Free,
-			// SeeDescription and Reserved throw, so a value read from FREE cannot be written back.
+			// Every member that ReadJson gives is written back as the site names it.
 			switch ( value ) {
 				case PriceTypeEnum.PriceType.FastBid:
 					serializer.Serialize( writer, "FAST_BID" );
@@ -121,6 +124,21 @@ namespace RefresherCore.Converters
 					return;
 				case PriceTypeEnum.PriceType.Notk:
 					serializer.Serialize( writer, "NOTK" );
+					return;
+				case PriceTypeEnum.PriceType.OnRequest:
+					serializer.Serialize( writer, "ON_REQUEST" );
+					return;
+				case PriceTypeEnum.PriceType.Exchange:
+					serializer.Serialize( writer, "EXCHANGE" );
+					return;
+				case PriceTypeEnum.PriceType.Free:
+					serializer.Serialize( writer, "FREE" );
+					return;
+				case PriceTypeEnum.PriceType.SeeDescription:
+					serializer.Serialize( writer, "SEE_DESCRIPTION" );
+					return;
+				case PriceTypeEnum.PriceType.Reserved:
+					serializer.Serialize( writer, "RESERVED" );
 					return;
 			}
 			throw new Exception( "Cannot marshal type PriceType" );
@@ -151,10 +169,14 @@ namespace RefresherCore.Converters
 				return;
 			}
 			var value = (StatusEnum.Status)untypedValue;
-			// Only Active can be written. Expiring and Unknown throw, even though Expiring can be
-			// read.
+			// Active and Expiring are written back as the site names them. Unknown, which stands
+			// for any other string, has no outgoing string and throws.
 			if ( value == StatusEnum.Status.Active ) {
 				serializer.Serialize( writer, "ACTIVE" );
+				return;
+			}
+			if ( value == StatusEnum.Status.Expiring ) {
+				serializer.Serialize( writer, "EXPIRING" );
 				return;
 			}
 			throw new Exception( "Cannot marshal type Status" );

@@ -89,10 +89,18 @@ namespace RefresherCore.Handlers
                             advert.AdvertUpdateResult.WaitingForAdvertOnlineStatus = true;
 
                             // Threaded mode allows 25 post attempts and does not await them, while
-                            // sequential mode allows 2 and waits for the result.
+                            // sequential mode allows 2 and waits for the result. A threaded post
+                            // that throws is cleaned up as the catch below does, since nothing
+                            // awaits it.
                             if (Settings.UseThreadingForAdverts)
                             {
-                                PostAdvertsAsync(advert, 25, (maxAdverts), progress, cancelToken);
+                                PostAdvertsAsync(advert, 25, (maxAdverts), progress, cancelToken).ContinueWith(async post =>
+                                {
+                                    advert.AdvertUpdateResult.UpdateResult = UpdateResult.Failed;
+                                    await SilentDeleteAdvertExecute(advert.NewAdvertId);
+                                    await CreditsHandler.AdvertsUpdated(-1);
+                                    AdvertUpdated?.Invoke(advert, cancelToken);
+                                }, TaskContinuationOptions.OnlyOnFaulted);
                             }
                             else
                             {
@@ -167,7 +175,8 @@ namespace RefresherCore.Handlers
                     retval = urlResult;
 
                     // A 200 means the new copy is online. The loop stops only if the result is
-                    // still Succeeded after any photo update; otherwise it posts again.
+                    // still Succeeded after any photo update; otherwise that copy is removed before
+                    // it posts again.
                     if ((int)retval.StatusCode == 200)
                     {
                         if (advert.UploadedPhotos.Count > 0)
@@ -178,6 +187,8 @@ namespace RefresherCore.Handlers
                         {
                             break;
                         }
+                        if (i < maxRetries - 1)
+                            await SilentDeleteAdvertExecute(advert.NewAdvertId);
                     }
                     else
                     {

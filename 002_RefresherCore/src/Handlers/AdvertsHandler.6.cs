@@ -141,12 +141,13 @@ namespace RefresherCore.Handlers
             IProgress<Tuple<Advertentie, Tuple<int, string>>> progress)
         {
             // Posts the stored form fields to the edit page of NewAdvertId. AllowAnyHttpStatus
-            // keeps error codes from throwing, and Succeeded is set whatever status comes back.
+            // keeps error codes from throwing, and Succeeded is set only when the page accepted them.
             var postResult = await $"https://www.marktplaats.nl/plaats/{advert.NewAdvertId}/edit"
                 .AllowAnyHttpStatus()
                 .PostAsync(new FormUrlEncodedContent(advert.PostDataForEditPage));
 
-            advert.AdvertUpdateResult.UpdateResult = UpdateResult.Succeeded;
+            if (postResult.IsSuccessStatusCode)
+                advert.AdvertUpdateResult.UpdateResult = UpdateResult.Succeeded;
         }
 
         private static async Task<bool> RefreshAllAttributes(Advertentie advert)

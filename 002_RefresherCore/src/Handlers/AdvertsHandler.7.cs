@@ -47,12 +47,15 @@ namespace RefresherCore.Handlers
             }
             // The progress passed in is ignored here: photo processing is always reported at 85.
             advertProgress = 85;
-            // The images request is only sent when at least one URL was found. The advert is still
-            // marked Succeeded below when there are none.
+            // The images request is only sent when at least one URL was found, and a refused one
+            // leaves the result as it was. The advert is still marked Succeeded below when there
+            // are none.
             if ((Photo as JObject).SelectToken("urls").Count() > 0)
             {
                 progress.Report(GetProgress(advert, maxAdverts, advertProgress, "Foto's verwerken"));
-                var response = WebsiteHandler.PostJsonObject($"https://api.marktplaats.nl/v1/advertisements/{advert.NewAdvertApiId}/images", Photo);
+                var response = await WebsiteHandler.PostJsonObject($"https://api.marktplaats.nl/v1/advertisements/{advert.NewAdvertApiId}/images", Photo);
+                if (!response.IsSuccessStatusCode)
+                    return;
             }
             advert.AdvertUpdateResult.UpdateResult = UpdateResult.Succeeded;
         }

@@ -139,6 +139,11 @@ namespace RefresherCore.Handlers
                         photoParameters = null;
                         position = null;
                     }
+                    else
+                    {
+                        // An answer without the image id cannot be added, so the set counts as failed.
+                        imagesUploadedSuccesfully = false;
+                    }
 
                     currentProgress += 3;
                     progress.Report(GetProgress(advert, maxAdverts, currentProgress, "Bezig met foto's"));

@@ -688,7 +688,7 @@ namespace RefresherCore.Handlers
             // with a separator.
             var oldpath = WebsiteHandler.Instance.LoggedInUser.GetUserDirectory + olditemId;
             var newpath = WebsiteHandler.Instance.LoggedInUser.GetUserDirectory + newAdvertId;
-            if (FileSystem.Current.LocalStorage.CheckExistsAsync(oldpath).Result == ExistenceCheckResult.FileExists)
+            if (FileSystem.Current.LocalStorage.CheckExistsAsync(oldpath).Result == ExistenceCheckResult.FolderExists)
             {
                 (AdvertentiesViewModel as AdvertentiesViewModel).Move(oldpath, newpath);
             }

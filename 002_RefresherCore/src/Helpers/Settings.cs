@@ -40,7 +40,7 @@ namespace RefresherCore.Helpers {
     private const string UseLocalImagesKey = "uselocalimages_key";
     private static readonly bool UseLocalImagesDefault =  true;
 
-    private const string AcceptedUserAgreementKey = "uselocalimages_key";
+    private const string AcceptedUserAgreementKey = "accepteduseragreement_key";
     private static readonly bool AcceptedUserAgreementDefault =  false;
 
     #endregion
@@ -78,8 +78,8 @@ namespace RefresherCore.Helpers {
     }
 
     public static bool AcceptedUserAgreement {
-      get { return AppSettings.GetValueOrDefault(UseLocalImagesKey, AcceptedUserAgreementDefault); }
-      set { AppSettings.AddOrUpdateValue(UseLocalImagesKey, value); } 
+      get { return AppSettings.GetValueOrDefault(AcceptedUserAgreementKey, AcceptedUserAgreementDefault); }
+      set { AppSettings.AddOrUpdateValue(AcceptedUserAgreementKey, value); } 
     }
 
     private const string UseThreadingForAdvertsKey = "usethreadingforadverts_key";

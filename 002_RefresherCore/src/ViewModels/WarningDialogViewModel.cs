@@ -42,8 +42,7 @@ namespace RefresherCore.ViewModels
     private void AgreementAnswer(bool accepted) {
       if (accepted)
       {
-        MainViewModel.CurrentMainViewModel.OpenUrl(new Uri("http://refresher.example/"));
-        MainViewModel.CurrentMainViewModel.Exit();
+        ((MainViewModel)MainViewModel.CurrentMainViewModel).AcceptWarning.Execute(null);
       }
       else 
         MainViewModel.CurrentMainViewModel.Exit();
