@@ -1,6 +1,7 @@
 /*
  * Hosts dialog windows inside the main window: once loaded, it watches the view model's dialog
- * list and places the most recently added visible dialog into the root grid.
+ * list, places the most recently added visible dialog into the root grid once, and takes removed
+ * dialogs out of it.
  */
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -34,17 +35,21 @@ namespace Marktplaats.Views
 
 
         /// <summary>
-        /// Only the last item is examined, and only when visible; the check runs on every change,
-        /// removals included.
+        /// Removed dialogs leave the root grid. Then only the last item is examined, and placed
+        /// when it is visible and not hosted yet; the check runs on every change, removals included.
         /// </summary>
         private void TheList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (e.OldItems != null)
+                foreach (UIElement old in e.OldItems)
+                    windowContainer.Children.Remove(old);
+
             if (sender is ObservableCollection<Infragistics.Controls.Interactions.XamDialogWindow> x)
             {
                 if (x.Count > 0)
                 {
                     Infragistics.Controls.Interactions.XamDialogWindow? win = x.Last();
-                    if (win.Visibility == Visibility.Visible)
+                    if (win.Visibility == Visibility.Visible && !windowContainer.Children.Contains(win))
                     {
                         windowContainer.Children.Add(win);
                     }
