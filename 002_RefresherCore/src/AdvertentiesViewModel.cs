@@ -232,8 +232,8 @@ namespace RefresherCore
 
         /// <summary>
         /// Collects adverts reported back through AdvertUpdated during the current bump run; it is
-        /// replaced by a new bag when each run starts and is compared with _advertsExpected to
-        /// detect the end. A ConcurrentBag accepts additions from several threads.
+        /// replaced by a new bag when each run starts and gives the run's result when it ends. A
+        /// ConcurrentBag accepts additions from several threads.
         /// </summary>
         private ConcurrentBag<Advertentie> progressedAdverts;
 
@@ -278,9 +278,13 @@ namespace RefresherCore
         private List<Advertentie> _selectedAdvertenties = new List<Advertentie>();
         /// <summary>
         /// Number of adverts in the current bump run; AdvertUpdateFinished treats the run as
-        /// finished once the bag reaches this count.
+        /// finished once this many adverts have finished.
         /// </summary>
         private int _advertsExpected = 0;
+        /// <summary>
+        /// Counted up once per finished advert, so that only the last one ends the run.
+        /// </summary>
+        private int _advertsFinished = 0;
         /// <summary>
         /// Filled by the view with the selected rows; the commands cast every item to Advertentie,
         /// so an item of any other type would make the cast throw.
@@ -437,6 +441,7 @@ namespace RefresherCore
             _advertsExpected = advertsToRefresh.Count;
 
             progressedAdverts = new ConcurrentBag<Advertentie>();
+            _advertsFinished = 0;
 
             await AdvertsHandler.UpdateAdverts(
                 advertsToRefresh,
@@ -486,8 +491,9 @@ namespace RefresherCore
         public void AdvertUpdateFinished(Advertentie advert, CancellationTokenSource cancellationTokenSource)
         {
             // Called once per finished advert through AdvertsHandler.AdvertUpdated. The run ends
-            // when cancellation was requested or the bag holds at least _advertsExpected adverts;
-            // e.g. with 3 expected, the third callback builds the result from all three.
+            // when cancellation was requested or this is the _advertsExpected-th finished advert,
+            // counted atomically so that two adverts finishing at once end it only once; e.g.
+            // with 3 expected, the third callback builds the result from all three.
             progressedAdverts.Add(advert);
 
             if (cancellationTokenSource.IsCancellationRequested)
@@ -495,7 +501,7 @@ namespace RefresherCore
                 cancellationTokenSource.Dispose();
             }
 
-            if (cancellationTokenSource.IsCancellationRequested || progressedAdverts.Count >= _advertsExpected)
+            if (cancellationTokenSource.IsCancellationRequested || Interlocked.Increment(ref _advertsFinished) == _advertsExpected)
             {
                 AdvertsUpdatedResult updateResult = new AdvertsUpdatedResult(progressedAdverts.ToList());
 

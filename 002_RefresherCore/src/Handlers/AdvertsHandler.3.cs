@@ -138,7 +138,7 @@ namespace RefresherCore.Handlers
         /// <summary>
         /// The steps run in this order: load the page, check the body, collect attributes, process
         /// photos, add costs, price, seller and zipcode, then post. Reported progress goes 1, 15,
-        /// 75 and 100.
+        /// 75, 90 and 100.
         /// </summary>
         [DebuggerStepThrough]
         private static async Task UpdateAdvertWithoutApi(Advertentie advert,
@@ -201,7 +201,7 @@ namespace RefresherCore.Handlers
             // earlier.
             data.AdvertisementAttributes.AddRange(await photos);
             progressNr = 75;
-            GetProgress(advert, maxAdverts, progressNr, "Bezig met verwerken (verzend)kosten");
+            progress.Report(GetProgress(advert, maxAdverts, progressNr, "Bezig met verwerken (verzend)kosten"));
             data.AdvertisementAttributes.AddRange(GetDeliveryAttributes(doc));
             data.AdvertisementAttributes.AddRange(GetPaypalAttributes(doc));
 
@@ -209,7 +209,7 @@ namespace RefresherCore.Handlers
 
             data.AdvertisementAttributes.AddRange(GetPriceAttributes(doc));
 
-            GetProgress(advert, maxAdverts, progressNr, "Bezig met vullen nieuwe advertentie");
+            progress.Report(GetProgress(advert, maxAdverts, progressNr, "Bezig met vullen nieuwe advertentie"));
             data.AdvertisementAttributes.Add(GetSellerName(doc));
             // The zipcode step also receives the shared cookie container's cookies for the advert
             // page URL.
@@ -221,7 +221,7 @@ namespace RefresherCore.Handlers
             doc.LoadHtml(attributes);
             progressNr = 90;
 
-            GetProgress(advert, maxAdverts, progressNr, "Bezig met plaatsen advertentie");
+            progress.Report(GetProgress(advert, maxAdverts, progressNr, "Bezig met plaatsen advertentie"));
             // Stops before posting whenever CanUpdateAdvert returns true.
             if (CanUpdateAdvert(advert, progress)) return;
             // The attribute collection's string form is sent as a form-urlencoded body.

@@ -44,6 +44,7 @@ namespace RefresherCore.Handlers
                 HttpResponseMessage photosResponse;
                 attempt++;
 
+                using (stream)
                 {
                     photosResponse =
                         await "https://www.marktplaats.nl/plaats/api/v1/images/upload"

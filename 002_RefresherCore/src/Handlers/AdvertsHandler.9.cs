@@ -51,10 +51,11 @@ namespace RefresherCore.Handlers
 		/// <param name="doNotify">If set to <c>true</c> [do notify].</param>
 		/// <returns></returns>
 		public static async Task<bool> DeleteAdvertsExecute( ObservableCollection<Advertentie> adverts, IProgress<Tuple<int, string>> progress, int advertNumber = 1, int maxAdverts = 1, bool doNotify = true ) {
-			// Deletion stops at the first advert that returns false, and the method then returns
-			// false. An empty collection returns true without sending any request.
+			// Each advert gets the next number. Deletion stops at the first advert that returns
+			// false, and the method then returns false. An empty collection returns true without
+			// sending any request.
 			foreach ( Advertentie advert in adverts ) {
-				if ( await DeleteAdvertExecute( advert, progress, advertNumber, maxAdverts, doNotify ) == false ) {
+				if ( await DeleteAdvertExecute( advert, progress, advertNumber++, maxAdverts, doNotify ) == false ) {
 					return false;
 				}
 			}
@@ -94,14 +95,14 @@ namespace RefresherCore.Handlers
 
 			if ( message != null ) {
 				if ( doNotify && progress != null ) {
-					// Integer division happens before the multiply. With maxAdverts 3 and
-					// advertNumber 2 this gives 100 / 3 = 33, then 33 * 2 = 66.
-					progress.Report( new Tuple<int, string>( 100 / maxAdverts * advertNumber, string.Format( "{0}/{1} verwijderd", advertNumber, maxAdverts ) ) );
+					// The multiply happens before the integer division. With maxAdverts 3 and
+					// advertNumber 2 this gives 200 / 3 = 66, and the last advert gives 100.
+					progress.Report( new Tuple<int, string>( 100 * advertNumber / maxAdverts, string.Format( "{0}/{1} verwijderd", advertNumber, maxAdverts ) ) );
 				}
 				return true;
 			} else {
 				if ( doNotify && progress != null ) {
-					progress.Report( new Tuple<int, string>( 100 / maxAdverts * advertNumber, string.Format( "{0}/{1} verwijderen mislukt", advertNumber, maxAdverts ) ) );
+					progress.Report( new Tuple<int, string>( 100 * advertNumber / maxAdverts, string.Format( "{0}/{1} verwijderen mislukt", advertNumber, maxAdverts ) ) );
 				}
 			}
 			return false;

@@ -14,8 +14,8 @@ namespace RefresherCore.ViewModels
 
       ConfirmConfig updateConfig = new ConfirmConfig();
       updateConfig.CancelText = "Annuleren";
-      updateConfig.Title = "Update";
-      updateConfig.OkText = "Installeren";
+      updateConfig.Title = DisplayName;
+      updateConfig.OkText = "Akkoord";
       updateConfig.Message = AgreementText;
       updateConfig.OnConfirm = (x) => AgreementAnswer(x);
 
