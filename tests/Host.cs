@@ -2,7 +2,8 @@
  * The tests' host, standing in for the desktop app's classes, which are WPF and cannot load here:
  * a main view model that implements IMainView and hands out view models, an adverts view model that
  * writes, reads and moves files as the app's does, a dialog service, the dialogs of other platforms
- * and a timer that the test ticks by hand. They record what they were asked to open or show and answer a question as the test says.
+ * and a timer that the test ticks by hand. They record what they were asked to open or show and
+ * answer a question as the test says.
  * HostTest gives every test a new site stand-in, an empty settings and storage folder, a logged-out
  * user and a new host, and closes what the test opened.
  */

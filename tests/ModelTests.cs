@@ -2,7 +2,6 @@
  * The rules that the core's models and helpers rest on: the JSON converters of the advert row,
  * the Dutch price labels, keeping the login pair in the settings, and the messenger.
  */
-using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using RefresherCore.Classes;

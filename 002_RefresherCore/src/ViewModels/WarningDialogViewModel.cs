@@ -1,4 +1,3 @@
-using System;
 using Acr.UserDialogs;
 using RefresherCore.Commands;
 using Xamarin.Forms;
