@@ -86,7 +86,7 @@ namespace RefresherCore
         /// <summary>
         /// Automatische omhoog plaatsen van de hele advertentie lijst.
         /// </summary>
-        private void CurrentAutoRefreshConfiguration_RefreshAdverts(AutoRefreshConfiguration confirugation, RefreshAdvertsEventArts eventArgs)
+        private void CurrentAutoRefreshConfiguration_RefreshAdverts(AutoRefreshConfiguration configuration, RefreshAdvertsEventArgs eventArgs)
         {
             // An empty title list means every advert is bumped; otherwise adverts are picked by
             // Title, e.g. titles {"Fiets"} against three adverts where one is titled Fiets gives a

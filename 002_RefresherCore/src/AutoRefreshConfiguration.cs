@@ -16,7 +16,7 @@ namespace RefresherCore
 {
     public class AutoRefreshConfiguration : ObservableObject
     {
-        public delegate void RefreshAdvertsHandler(AutoRefreshConfiguration configuration, RefreshAdvertsEventArts eventArgs);
+        public delegate void RefreshAdvertsHandler(AutoRefreshConfiguration configuration, RefreshAdvertsEventArgs eventArgs);
 
         public event RefreshAdvertsHandler RefreshAdverts;
 
@@ -91,14 +91,14 @@ namespace RefresherCore
 
             // Busy from now on; the run that RefreshAdverts starts clears it when it ends.
             UpdatingAdverts = true;
-            RefreshAdverts?.Invoke(this, new RefreshAdvertsEventArts(_advertTitles));
+            RefreshAdverts?.Invoke(this, new RefreshAdvertsEventArgs(_advertTitles));
             return true;
         }
     }
 
-    public class RefreshAdvertsEventArts : EventArgs
+    public class RefreshAdvertsEventArgs : EventArgs
     {
-        public RefreshAdvertsEventArts(List<string> advertTitlesToUpdate)
+        public RefreshAdvertsEventArgs(List<string> advertTitlesToUpdate)
         {
             AdvertTitlesToUpdate = advertTitlesToUpdate;
         }

@@ -1,6 +1,6 @@
 /*
  * Static holders shared across the app: DialogService stays null until something assigns it, and
- * TimerSevices maps string keys to timers.
+ * TimerServices maps string keys to timers.
  */
 using RefresherCore.Interfaces;
 using System.Collections.Generic;
@@ -11,6 +11,6 @@ namespace RefresherCore.Classes
     {
         public static IDialogService DialogService;
 
-        public static Dictionary<string, ITimerService> TimerSevices = new Dictionary<string, ITimerService>();
+        public static Dictionary<string, ITimerService> TimerServices = new Dictionary<string, ITimerService>();
     }
 }

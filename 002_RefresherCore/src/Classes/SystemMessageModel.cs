@@ -16,14 +16,14 @@ namespace RefresherCore.Classes
         private string _accept;
         private string _cancel;
 
-        public int MesageId
+        public int MessageId
         {
             get { return _messageId; }
             set
             {
                 // SetProperty's result is ignored here, unlike in BaseMessageModel.Name, which
                 // uses it to decide on a further notification.
-                SetProperty(ref _messageId, value, () => MesageId);
+                SetProperty(ref _messageId, value, () => MessageId);
             }
         }
 

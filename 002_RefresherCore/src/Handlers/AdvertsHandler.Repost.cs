@@ -168,7 +168,7 @@ namespace RefresherCore.Handlers
 
                 if (advert.AdvertUpdateResult.UpdateResult == UpdateResult.Succeeded)
                 {
-                    var result2 = await RetrievewNewAdvertLocation(advert.NewAdvert);
+                    var result2 = await RetrieveNewAdvertLocation(advert.NewAdvert);
 
                     var urlResult = result2;
 

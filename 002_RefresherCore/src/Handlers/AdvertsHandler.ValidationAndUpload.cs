@@ -2,7 +2,7 @@
  * Holds three private steps of a partial static handler that re-posts adverts. ValidateAdvert
  * loads the old advert's successor and a fresh copy of the old advert from the API, compares their
  * fields, and both records the verdict in the old advert's AdvertUpdateResult and returns readable
- * messages. RetrievewNewAdvertLocation polls the new advert's website link until it answers OK or
+ * messages. RetrieveNewAdvertLocation polls the new advert's website link until it answers OK or
  * the retries run out. UploadPhotos uploads every file in the advert's local folder, keeps the
  * responses in file order, and downgrades AdvertUpdateResult when uploads fail or no photos exist.
  */
@@ -133,11 +133,11 @@ namespace RefresherCore.Handlers
         }
 
         /// <summary>
-        /// Retrievews the new advert location.
+        /// Retrieves the new advert location.
         /// </summary>
         /// <param name="newAdvert">The new advert.</param>
         /// <returns></returns>
-        private static async Task<HttpResponseMessage> RetrievewNewAdvertLocation(AdvertentieNieuw newAdvert)
+        private static async Task<HttpResponseMessage> RetrieveNewAdvertLocation(AdvertentieNieuw newAdvert)
         {
             // The calling thread is blocked for four seconds before the first request, and for
             // three more before each retry.
