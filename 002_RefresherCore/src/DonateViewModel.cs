@@ -35,7 +35,7 @@ namespace RefresherCore
                 Environment.NewLine;
             // Opens with the out-of-credits question and ends with the welcome text, ready to be
             // placed in front of DonateText.
-            string donateText2 = "Credits op? Ik mag geen advertentie plaatsen? Wat is dit nou weer?! Trakteer me op een biertje en je kunt ineens veel meer! ;-)" + Environment.NewLine +
+            string outOfCreditsText = "Credits op? Ik mag geen advertentie plaatsen? Wat is dit nou weer?! Trakteer me op een biertje en je kunt ineens veel meer! ;-)" + Environment.NewLine +
                 Environment.NewLine +
                 welcome;
 
@@ -60,7 +60,7 @@ namespace RefresherCore
             // explanation, then the general donation text.
             if (showCreditMessage)
             {
-                DonateText = donateText2 + DonateText;
+                DonateText = outOfCreditsText + DonateText;
             }
         }
 

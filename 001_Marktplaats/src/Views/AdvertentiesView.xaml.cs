@@ -89,11 +89,11 @@ namespace Marktplaats.Views
         {
             // Read before toggling: when every record is already selected, all are cleared;
             // otherwise all are selected.
-            var testSelectAll = _advertsViewModel.AllMembersChecked;
+            var allSelected = _advertsViewModel.AllMembersChecked;
             _xamDataGrid ??= ((sender as RecordPrefixArea).DataContext as FieldLayout).DataPresenter as XamDataGrid;
             foreach (var row in _xamDataGrid.Records)
             {
-                row.IsSelected = !testSelectAll;
+                row.IsSelected = !allSelected;
             }
         }
     }

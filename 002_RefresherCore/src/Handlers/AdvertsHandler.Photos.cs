@@ -154,33 +154,33 @@ namespace RefresherCore.Handlers
         private static async Task<bool> RefreshAllAttributes(Advertentie advert)
         {
             advert.AdvertUpdateResult.UpdateResult = UpdateResult.CouldNotUpdateDescription;
-            var atr = advert.AdvertFromApi.SelectToken("priceModel");
+            var priceModel = advert.AdvertFromApi.SelectToken("priceModel");
 
             var advertentieNieuw = await Advertentie.GetAdvertFromApi(advert.ItemId);
             var ops = new List<JObject>();
             // Turns each priceModel child into a JSON Patch add operation. Path is taken from the
             // document root, so a child at priceModel.askingPrice becomes
             // "/priceModel/askingPrice", with the child's value as the value.
-            foreach (var item in atr.Children())
+            foreach (var item in priceModel.Children())
             {
-                var ob = new JObject();
-                ob["op"] = "add";
-                ob["path"] = "/" + item.Path.Replace(".", "/");
-                ob["value"] = item.First;
-                ops.Add(ob);
+                var operation = new JObject();
+                operation["op"] = "add";
+                operation["path"] = "/" + item.Path.Replace(".", "/");
+                operation["value"] = item.First;
+                ops.Add(operation);
             }
             // patch the advert
-            var retVal = await WebsiteHandler.PatchJsonObject("https://api.marktplaats.nl/v1/advertisements/" + advert.NewAdvertApiId, ops);
-            if (Debugger.IsAttached && !((int)retVal.StatusCode == 200))
+            var patchResult = await WebsiteHandler.PatchJsonObject("https://api.marktplaats.nl/v1/advertisements/" + advert.NewAdvertApiId, ops);
+            if (Debugger.IsAttached && !((int)patchResult.StatusCode == 200))
             {
                 Debug.Assert(true);
             }
 
             // Description and title are both updated before either result is checked. If either
             // fails, the advert is marked CouldNotUpdateDescription.
-            var attrUpdateResult = await UpdateDescription(advert);
-            var descrUpdateResult = await UpdateTitle(advert);
-            if (!attrUpdateResult || !descrUpdateResult)
+            var descriptionUpdated = await UpdateDescription(advert);
+            var titleUpdated = await UpdateTitle(advert);
+            if (!descriptionUpdated || !titleUpdated)
             {
                 advert.AdvertUpdateResult.UpdateResult = UpdateResult.CouldNotUpdateDescription;
                 return false;
@@ -190,10 +190,10 @@ namespace RefresherCore.Handlers
                 // When both text updates worked, success depends only on the patch returning
                 // exactly 200. Any other code, including other 2xx codes, returns false and leaves
                 // CouldNotUpdateDescription in place.
-                var retVal2 = (int)retVal.StatusCode == 200;
-                if (retVal2)
+                var patched = (int)patchResult.StatusCode == 200;
+                if (patched)
                     advert.AdvertUpdateResult.UpdateResult = UpdateResult.Succeeded;
-                return retVal2;
+                return patched;
             }
         }
 

@@ -35,25 +35,25 @@ namespace RefresherCore.Handlers
         private static async Task UpdatePhotosWithExistingImages(Advertentie advert, int maxAdverts, int advertProgress, IProgress<Tuple<Advertentie, Tuple<int, string>>> progress)
         {
             //Maak de array met nieuwe URL's.
-            dynamic Photo = new JObject();
+            dynamic photos = new JObject();
             // With replaceAll true, the URL list is meant to replace the new advert's whole image
             // set.
-            Photo.replaceAll = true;
-            Photo.urls = new JArray();
+            photos.replaceAll = true;
+            photos.urls = new JArray();
             var photoUrls = await GetPhotoUrlsFromAdvert(advert);
             foreach (var photoUrl in photoUrls)
             {
-                Photo.urls.Add(photoUrl);
+                photos.urls.Add(photoUrl);
             }
             // The progress passed in is ignored here: photo processing is always reported at 85.
             advertProgress = 85;
             // The images request is only sent when at least one URL was found, and a refused one
             // leaves the result as it was. The advert is still marked Succeeded below when there
             // are none.
-            if ((Photo as JObject).SelectToken("urls").Count() > 0)
+            if ((photos as JObject).SelectToken("urls").Count() > 0)
             {
                 progress.Report(GetProgress(advert, maxAdverts, advertProgress, "Foto's verwerken"));
-                var response = await WebsiteHandler.PostJsonObject($"https://api.marktplaats.nl/v1/advertisements/{advert.NewAdvertApiId}/images", Photo);
+                var response = await WebsiteHandler.PostJsonObject($"https://api.marktplaats.nl/v1/advertisements/{advert.NewAdvertApiId}/images", photos);
                 if (!response.IsSuccessStatusCode)
                     return;
             }
@@ -133,21 +133,21 @@ namespace RefresherCore.Handlers
         /// </summary>
         public async static Task PostAdvertsArray()
         {
-            List<string> Returnenvelope = WebsiteHandler.Instance.LoggedInUser.Adverts.Select(x => x.ItemId).ToList();
+            List<string> advertIds = WebsiteHandler.Instance.LoggedInUser.Adverts.Select(x => x.ItemId).ToList();
 
-            var AssembleArray = new Dictionary<string, string>();
-            foreach (var advertentie in Returnenvelope)
+            var titlesToIds = new Dictionary<string, string>();
+            foreach (var advertId in advertIds)
             {
                 //Lookup de advertentie.
-                var returnetje = await WebsiteHandler.GetJsonObjectFromApiPage(@"https://api.marktplaats.nl/v1/advertisements/" + advertentie);
+                var apiAdvert = await WebsiteHandler.GetJsonObjectFromApiPage(@"https://api.marktplaats.nl/v1/advertisements/" + advertId);
                 //Voeg de advertentietitel en ID en object toe aan de Array.
-                var ADtitel = string.Format("{0} ({1})", returnetje["title"], advertentie);
+                var titleWithId = string.Format("{0} ({1})", apiAdvert["title"], advertId);
                 // Dictionary.Add throws on a duplicate key. Because each key includes the ID, for
                 // example "Fiets (m123)", only a repeated ID can clash.
-                AssembleArray.Add(ADtitel, advertentie);
+                titlesToIds.Add(titleWithId, advertId);
             }
             // The whole map replaces the earlier "HuidigArray" setting as one JSON object string.
-            CrossSettings.Current.AddOrUpdateValue("HuidigArray", JsonConvert.SerializeObject(AssembleArray));
+            CrossSettings.Current.AddOrUpdateValue("HuidigArray", JsonConvert.SerializeObject(titlesToIds));
         }
     }
 }

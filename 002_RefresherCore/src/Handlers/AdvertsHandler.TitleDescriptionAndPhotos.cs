@@ -40,9 +40,9 @@ namespace RefresherCore.Handlers
         /// </summary>
         public static async Task<JObject> PostAdvertJsonString(string advert)
         {
-            var ja = JsonConvert.DeserializeObject<JObject>(Extensions.DecodeHTML(advert));
+            var advertJson = JsonConvert.DeserializeObject<JObject>(Extensions.DecodeHTML(advert));
             var oldAdvert = new Advertentie();
-            var newWebsiteJsonResult = await PostAdvertToApiWithoutDialogs(ja, oldAdvert);
+            var newWebsiteJsonResult = await PostAdvertToApiWithoutDialogs(advertJson, oldAdvert);
 
             // A parse failure is recorded as an Exception result, with the raw response as its
             // message, rather than being thrown.

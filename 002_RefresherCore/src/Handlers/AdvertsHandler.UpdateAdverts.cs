@@ -66,12 +66,12 @@ namespace RefresherCore.Handlers
 
             foreach (var advert in adverts)
             {
-                var test = adverthealth.Where(x => x.itemId == advert.FindAbilityAdvertId());
+                var healthRecords = adverthealth.Where(x => x.itemId == advert.FindAbilityAdvertId());
 
                 // Only the first record per itemId is attached, so duplicate records in the
                 // response are ignored.
-                if (test.Count() > 0)
-                    advert.AdvertHealth = test.First();
+                if (healthRecords.Count() > 0)
+                    advert.AdvertHealth = healthRecords.First();
             }
         }
 
@@ -247,12 +247,12 @@ namespace RefresherCore.Handlers
         [DebuggerStepThrough]
         private static async Task<bool> UpdateStatus(Advertentie advert, string status)
         {
-            var put1 = new JObject();
-            put1["op"] = "replace";
-            put1["path"] = "status";
-            put1["value"] = status;
+            var statusPatch = new JObject();
+            statusPatch["op"] = "replace";
+            statusPatch["path"] = "status";
+            statusPatch["value"] = status;
             var result = await WebsiteHandler.PatchJsonObject("https://api.marktplaats.nl/v1/advertisements/" + advert.ItemId,
-                put1);
+                statusPatch);
             if (Debugger.IsAttached && result.StatusCode != HttpStatusCode.OK)
             {
                 Debug.Assert(true);

@@ -566,10 +566,10 @@ namespace RefresherCore.Handlers
             {
                 foreach (var node in docNode)
                 {
-                    foreach (var node2 in node.Descendants("input"))
+                    foreach (var input in node.Descendants("input"))
                     {
-                        var name = node2.GetAttributeValue("name", "");
-                        var value = node2.GetAttributeValue("value", "");
+                        var name = input.GetAttributeValue("name", "");
+                        var value = input.GetAttributeValue("value", "");
                         //get unique value from headernode
                         if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(value))
                         {

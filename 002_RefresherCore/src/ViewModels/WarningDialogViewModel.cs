@@ -11,14 +11,14 @@ namespace RefresherCore.ViewModels
 
       if (MainViewModel.CurrentMainViewModel.GetPlatform() != Platform.PC) {
 
-      ConfirmConfig updateConfig = new ConfirmConfig();
-      updateConfig.CancelText = "Annuleren";
-      updateConfig.Title = DisplayName;
-      updateConfig.OkText = "Akkoord";
-      updateConfig.Message = AgreementText;
-      updateConfig.OnConfirm = (x) => AgreementAnswer(x);
+      ConfirmConfig agreementConfig = new ConfirmConfig();
+      agreementConfig.CancelText = "Annuleren";
+      agreementConfig.Title = DisplayName;
+      agreementConfig.OkText = "Akkoord";
+      agreementConfig.Message = AgreementText;
+      agreementConfig.OnConfirm = (x) => AgreementAnswer(x);
 
-      UserDialogs.Instance.Confirm(updateConfig);
+      UserDialogs.Instance.Confirm(agreementConfig);
       }
     }
 
