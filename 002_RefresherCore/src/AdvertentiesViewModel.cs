@@ -20,21 +20,12 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using System.Windows;
 using Acr.UserDialogs;
-using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Linq;
-using System.Threading.Tasks;
 using HtmlAgilityPack;
 using PCLStorage;
 using Newtonsoft.Json;
 using RefresherCore.Classes;
 using System.IO;
-using PCLStorage;
 using RefresherCore.Handlers;
-using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Input;
-using Acr.UserDialogs;
 using RefresherCore.Commands;
 
 namespace RefresherCore
@@ -389,10 +380,6 @@ namespace RefresherCore
 
             //Stel gebruiker's advertenties in
             loggedInUser.Adverts = tempAdverts;
-
-            //dispose
-            loggedInUser = null;
-            tempAdverts = null;
 
             // Needed because Advertenties has no setter of its own to raise the event; without it
             // the list view would keep showing the previous collection.

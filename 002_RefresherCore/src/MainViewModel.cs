@@ -188,25 +188,22 @@ namespace RefresherCore
         }
 
         /// <summary>
-        /// Runs on the instance just assigned to CurrentMainViewModel, so the casts below resolve
-        /// to this same object. Each run appends four entries to GlobalCommands, not to the static
-        /// Commands collection.
+        /// Runs on the instance just assigned to CurrentMainViewModel. Each run appends four entries
+        /// to GlobalCommands, not to the static Commands collection.
         /// </summary>
         private void InitCommands()
         {
-            CommandViewModel login = new CommandViewModel("Inloggen", (CurrentMainViewModel as MainViewModel).GetCommand(LoginExecute, CanLoginExecute));
+            CommandViewModel login = new CommandViewModel("Inloggen", GetCommand(LoginExecute, CanLoginExecute));
 
             // Logout is enabled exactly when login is not: a logged-on user sees Inloggen disabled
             // and Uitloggen enabled.
-            CommandViewModel logout = new CommandViewModel("Uitloggen", (CurrentMainViewModel as MainViewModel).GetCommand(LogoutExecute, param => !CanLoginExecute(param)));
+            CommandViewModel logout = new CommandViewModel("Uitloggen", GetCommand(LogoutExecute, param => !CanLoginExecute(param)));
 
             // Loading listings needs LoggedOn to be true, the same condition that enables logout.
-            CommandViewModel getAdverts = new CommandViewModel("Laad advertenties", (CurrentMainViewModel as MainViewModel).GetCommand(LaadAdvertentiesExecute, CanLoadAdverts));
+            CommandViewModel getAdverts = new CommandViewModel("Laad advertenties", GetCommand(LaadAdvertentiesExecute, CanLoadAdverts));
 
-            CommandViewModel postAd = new CommandViewModel("Plaats nieuwe advertentie", (CurrentMainViewModel as MainViewModel).GetCommand(PlaatsNieuweAdvertentieExecute, null));
+            CommandViewModel postAd = new CommandViewModel("Plaats nieuwe advertentie", GetCommand(PlaatsNieuweAdvertentieExecute, null));
 
-            // Built through this instance's factory rather than through the cast, which is the
-            // same object at this point.
             MinimizeCommand = GetCommand(MinimizeWindow, null);
 
             GlobalCommands.Instance.Commands.Add(login);

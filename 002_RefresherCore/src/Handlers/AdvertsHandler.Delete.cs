@@ -85,9 +85,6 @@ namespace RefresherCore.Handlers
 			values.Add( "nl.marktplaats.xsrf.token", WebsiteHandler.Instance.LoggedInUser.TokenID );
 			values.Add( "closeAdReason", "BULK_DELETE" );
 
-			var content = new StringContent( values.ToString() );
-			content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue( "application/x-www-form-urlencoded" );
-
 			// The post sends values as form-encoded pairs with cookies enabled, and the code waits
 			// on it synchronously. Only a null response counts as failure, so any response that
 			// comes back is treated as a deletion.

@@ -78,10 +78,9 @@ namespace RefresherCore.Handlers
                     // more, so one request is made per batch plus a final empty one.
                     if (adverts.Count > 0)
                     {
-                        var currentBatch = adverts;
                         var nextBatch = await GetAdverts(progress, ++batch);
                         // Current batch comes first, so adverts keep server order across batches.
-                        return new ObservableCollection<Advertentie>(currentBatch.Concat(nextBatch));
+                        return new ObservableCollection<Advertentie>(adverts.Concat(nextBatch));
                     }
                 }                               
 
@@ -138,8 +137,7 @@ namespace RefresherCore.Handlers
                     // The extension comes from each photo's URL, so files keep their original
                     // type.
                     var extension = GetFileExtension(new System.Uri(photoUrl.ToString()));
-                    AdvertentiesViewModel avm = AdvertentiesViewModel as AdvertentiesViewModel;
-                    var writePath = avm.WriteByteArrayToFile(advert.Folder, advert.GetImageNumberAsString(index), extension,
+                    (AdvertentiesViewModel as AdvertentiesViewModel).WriteByteArrayToFile(advert.Folder, advert.GetImageNumberAsString(index), extension,
                        await WebsiteHandler.Instance.DownloadFile(new Uri(photoUrl.ToString())));
                     index++;
                 }

@@ -83,8 +83,7 @@ namespace RefresherCore.Handlers
             advert.Tekst = post.SelectToken("description").ToString();
             post.SetToken("description", Guid.NewGuid().ToString());
 
-            var jsonResult = await PostAdvertToApi(post, advert, true);
-            return jsonResult;
+            return await PostAdvertToApi(post, advert, true);
         }
 
         /// <summary>
@@ -93,8 +92,7 @@ namespace RefresherCore.Handlers
         /// </summary>
         private static async Task<JObject> PostAdvertToApiWithoutDialogs(JObject advertToPost, Advertentie sourceAdvertentie)
         {
-            var jsonResult = await PostAdvertToApi(advertToPost, sourceAdvertentie, false);
-            return jsonResult;
+            return await PostAdvertToApi(advertToPost, sourceAdvertentie, false);
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace RefresherCore.Handlers
                             // awaits it.
                             if (Settings.UseThreadingForAdverts)
                             {
-                                PostAdvertsAsync(advert, 25, (maxAdverts), progress, cancelToken).ContinueWith(async post =>
+                                PostAdvertsAsync(advert, 25, maxAdverts, progress, cancelToken).ContinueWith(async post =>
                                 {
                                     advert.AdvertUpdateResult.UpdateResult = UpdateResult.Failed;
                                     await SilentDeleteAdvertExecute(advert.NewAdvertId);
@@ -104,7 +104,7 @@ namespace RefresherCore.Handlers
                             }
                             else
                             {
-                                await PostAdvertsAsync(advert, 2, (maxAdverts), progress, cancelToken);
+                                await PostAdvertsAsync(advert, 2, maxAdverts, progress, cancelToken);
                             }
                         }
                         else return;
@@ -168,11 +168,7 @@ namespace RefresherCore.Handlers
 
                 if (advert.AdvertUpdateResult.UpdateResult == UpdateResult.Succeeded)
                 {
-                    var result2 = await RetrieveNewAdvertLocation(advert.NewAdvert);
-
-                    var urlResult = result2;
-
-                    retval = urlResult;
+                    retval = await RetrieveNewAdvertLocation(advert.NewAdvert);
 
                     // A 200 means the new copy is online. The loop stops only if the result is
                     // still Succeeded after any photo update; otherwise that copy is removed before

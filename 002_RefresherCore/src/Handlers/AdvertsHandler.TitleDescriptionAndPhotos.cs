@@ -104,7 +104,6 @@ namespace RefresherCore.Handlers
                             uploadResult = await WebsiteHandler.Instance.HttpUploadFile("https://www.marktplaats.nl/syi/uploadImage.json", relativeFileToUpload, fileToReadFrom, "imageData", $"image/{ext}", photoParameters);
                             // An empty response string counts as a failed upload.
                             postWasDone = uploadResult != "";
-                            fileToReadFrom = null;
                             if (postWasDone)
                             {
                                 break;
@@ -134,10 +133,6 @@ namespace RefresherCore.Handlers
                         // Entries are keyed by image index so they can be added back in image
                         // order below.
                         dictionary.Add(index, photoParameters);
-
-                        photo = null;
-                        photoParameters = null;
-                        position = null;
                     }
                     else
                     {

@@ -40,11 +40,9 @@ namespace RefresherCore.Handlers
         [DebuggerStepThrough]
         private static async Task ProcessAdvertHealth(ObservableCollection<Advertentie> adverts)
         {
-            Dictionary<string, string> vals = new Dictionary<string, string>();
             dynamic findabilityData = new JArray();
             foreach (var advert in adverts)
             {
-                advert.Price = advert.Price;
                 advert.Title = advert.Title.DecodeHTML();
                 // Each entry is an object with itemId and categoryId. The lookup below must use
                 // the same FindAbilityAdvertId form, or no records will match.
@@ -53,16 +51,13 @@ namespace RefresherCore.Handlers
                 val.categoryId = advert.CategoryId;
                 findabilityData.Add(val);
             }
-            var adverthealth = new ObservableCollection<AdvertentieHealth>();
-
             var response =
                 await
                     "https://www.marktplaats.nl/my-account/sell/findability.json".EnableCookies()
                         .SetDefaultHeaders()
                         .PostJsonAsync((JArray)findabilityData);
             var result = response.ConvertToText();
-            // The deserialized response replaces the empty collection created above.
-            adverthealth = JsonConvert.DeserializeObject<ObservableCollection<AdvertentieHealth>>(result);
+            var adverthealth = JsonConvert.DeserializeObject<ObservableCollection<AdvertentieHealth>>(result);
 
             foreach (var advert in adverts)
             {
@@ -86,8 +81,6 @@ namespace RefresherCore.Handlers
         {
             LoginHandler.ThrowExceptionIfOffline();
 
-            var pickedItems = list.Cast<Advertentie>().ToList();
-
             CreditsHandler.ReloadCredits();
 
             int i = 1;
@@ -97,7 +90,6 @@ namespace RefresherCore.Handlers
                 // state, not the value from before the loop.
                 CreditsHandler.ReloadCredits();
 
-                var result = new AdvertUpdateResult();
                 // The result is written to the advert's own AdvertUpdateResult, the advert is
                 // reported, and the loop ends after the token is cancelled.
                 if (CreditsHandler.OutOfCredits)
@@ -123,13 +115,10 @@ namespace RefresherCore.Handlers
                         progress?.Report(GetProgress(advert, list.Count, 100, string.Empty));
                     }
                 }
-                catch (Exception oex)
+                catch (Exception ex)
                 {
-                    var ex = oex as Exception;
-                    var exception = ex;
                     advert.AdvertUpdateResult.UpdateResult = UpdateResult.Exception;
-                    advert.AdvertUpdateResult.Message = exception.Message.RemoveUrls();
-                    advert.AdvertUpdateResult.UpdateResult = UpdateResult.Exception;
+                    advert.AdvertUpdateResult.Message = ex.Message.RemoveUrls();
                     cancelToken.Cancel();
                 }
             }

@@ -157,7 +157,7 @@ namespace RefresherCore.Handlers
                 attemptCounter = attemptCounter + 1;
 
                 // Refresh the URL that we are checking; a page that is not there yet does not end the retries
-                string currentAdvertPage = await ("https://www.marktplaats.nl/plaats/" + newAdvert.ItemId + "/view").AllowAnyHttpStatus().GetStringAsync();
+                await ("https://www.marktplaats.nl/plaats/" + newAdvert.ItemId + "/view").AllowAnyHttpStatus().GetStringAsync();
 
                 // Periodically check new URL
                 response = await WebsiteHandler.Instance.Invoke(HttpMethod.Get, newAdvert.Links.MpAdvertisementWebsiteLink.Href, null);

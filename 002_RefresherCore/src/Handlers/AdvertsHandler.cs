@@ -672,10 +672,9 @@ namespace RefresherCore.Handlers
                 var toRemove = dirs.Where(x => !advertsIds.Contains(x.Path.Split(Path.DirectorySeparatorChar).ToList().Last()));
                 foreach (var dir in toRemove)
                 {
-                    var dir2 = dir;
                     // DeleteAsync is started for each folder without waiting, so the method
                     // returns before the deletions finish.
-                    dir2.DeleteAsync();
+                    dir.DeleteAsync();
                 }
             }
         }
