@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Flurl;
@@ -63,7 +64,7 @@ namespace RefresherCore.Handlers
                 // A 413 marks the whole advert as failed and cancels the shared source so sibling
                 // uploads stop. The throw lands in the catch below, and the cancellation check
                 // further down then returns without a retry.
-                if ((int)photosResponse.StatusCode == 413)
+                if (photosResponse.StatusCode == HttpStatusCode.RequestEntityTooLarge)
                 {
                     advert.AdvertUpdateResult.UpdateResult = UpdateResult.PhotoProcessingFailed;
                     advert.AdvertUpdateResult.PostErrorMessage = $"Bron foto kan niet geüpload worden. Gebeurd dit vaker? Dan zijn de foto's misschien te groot. Foto {file.Name} mislukte";
@@ -73,7 +74,7 @@ namespace RefresherCore.Handlers
                 }
                 // A 500 gives a fresh response instead of being parsed, so it is retried like any
                 // other invalid reply.
-                if ((int)photosResponse.StatusCode == 500) // bron foto invalid
+                if (photosResponse.StatusCode == HttpStatusCode.InternalServerError) // bron foto invalid
                 {
                     photouploadresp = new PhotoUploadResponse();
                 }
@@ -171,7 +172,7 @@ namespace RefresherCore.Handlers
             }
             // patch the advert
             var patchResult = await WebsiteHandler.PatchJsonObject("https://api.marktplaats.nl/v1/advertisements/" + advert.NewAdvertApiId, ops);
-            if (Debugger.IsAttached && !((int)patchResult.StatusCode == 200))
+            if (Debugger.IsAttached && !(patchResult.StatusCode == HttpStatusCode.OK))
             {
                 Debug.Assert(true);
             }
@@ -190,7 +191,7 @@ namespace RefresherCore.Handlers
                 // When both text updates worked, success depends only on the patch returning
                 // exactly 200. Any other code, including other 2xx codes, returns false and leaves
                 // CouldNotUpdateDescription in place.
-                var patched = (int)patchResult.StatusCode == 200;
+                var patched = patchResult.StatusCode == HttpStatusCode.OK;
                 if (patched)
                     advert.AdvertUpdateResult.UpdateResult = UpdateResult.Succeeded;
                 return patched;

@@ -173,7 +173,7 @@ namespace RefresherCore.Handlers
                     // A 200 means the new copy is online. The loop stops only if the result is
                     // still Succeeded after any photo update; otherwise that copy is removed before
                     // it posts again.
-                    if ((int)retval.StatusCode == 200)
+                    if (retval.StatusCode == HttpStatusCode.OK)
                     {
                         if (advert.UploadedPhotos.Count > 0)
                         {
@@ -197,7 +197,7 @@ namespace RefresherCore.Handlers
             // Cleared on every path that reaches here, whether or not the copy came online.
             advert.AdvertUpdateResult.WaitingForAdvertOnlineStatus = false;
 
-            if ((int)retval.StatusCode == 200)
+            if (retval.StatusCode == HttpStatusCode.OK)
             {
                 await CopyAdvertAttributesAndValidate(advert, progress, maxAdverts, postProgress, retval);
             }

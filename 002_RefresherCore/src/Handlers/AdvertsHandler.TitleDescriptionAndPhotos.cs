@@ -213,12 +213,12 @@ namespace RefresherCore.Handlers
             postBody["path"] = "/description";
             postBody["value"] = oldAdvert.Tekst;
             var response = await WebsiteHandler.PatchJsonObject($"https://api.marktplaats.nl/v1/advertisements/{oldAdvert.NewAdvertApiId}", postBody);
-            if (Debugger.IsAttached && (int)response.StatusCode != 200)
+            if (Debugger.IsAttached && response.StatusCode != HttpStatusCode.OK)
             {
                 Debug.Assert(true);
             }
 
-            return (int)response.StatusCode == 200;
+            return response.StatusCode == HttpStatusCode.OK;
         }
 
         /// <summary>
@@ -232,12 +232,12 @@ namespace RefresherCore.Handlers
             postBody["path"] = "/title";
             postBody["value"] = oldAdvert.Title;
             var response = await WebsiteHandler.PatchJsonObject($"https://api.marktplaats.nl/v1/advertisements/{oldAdvert.NewAdvertApiId}", postBody);
-            if (Debugger.IsAttached && (int)response.StatusCode != 200)
+            if (Debugger.IsAttached && response.StatusCode != HttpStatusCode.OK)
             {
                 Debug.Assert(true);
             }
 
-            return (int)response.StatusCode == 200;
+            return response.StatusCode == HttpStatusCode.OK;
         }
 
         /// <summary>
