@@ -172,7 +172,7 @@ namespace RefresherCore.Handlers
             }
             // patch the advert
             var patchResult = await WebsiteHandler.PatchJsonObject("https://api.marktplaats.nl/v1/advertisements/" + advert.NewAdvertApiId, ops);
-            if (Debugger.IsAttached && !(patchResult.StatusCode == HttpStatusCode.OK))
+            if (Debugger.IsAttached && patchResult.StatusCode != HttpStatusCode.OK)
             {
                 Debug.Assert(true);
             }
